@@ -1,0 +1,66 @@
+using System;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace Common.Remote
+{
+	internal class HttpGetStringReader : IRemoteStringReader
+	{
+		string url = "";
+		string userAgent = "";
+		bool useCache = true;
+		Func<bool> needStop;
+		public HttpGetStringReader(string url, string userAgent, Func<bool> needStop, bool useCache = true)
+		{
+			this.url = url;
+			this.useCache = useCache;
+			this.userAgent = userAgent;
+			this.needStop = needStop;
+		}
+
+		public async Task<string> ReadAsync()
+		{
+			var req = new WebRequestBuilder().AddUrl(url).AddMethod("GET").UseCache(useCache).AddUserAgent(userAgent).Build();
+			System.Net.WebResponse resp = null;
+			try
+			{
+			    resp = await req.GetResponseAsync();
+			}
+			catch (Exception ex)
+            {
+				System.Console.WriteLine("HttpGetStringReader: ReadAsync: GetResponseAsync: " + ex.Message);
+				// Request failures are logged and rethrown wrapped, with a message prefixed by the
+				// class name.
+				throw new Exception("HttpGetStringReader:" + ex.Message);
+            }
+
+			
+			var reader = new System.IO.StreamReader(resp.GetResponseStream());
+			string s = "";
+			var strcount = 0;
+			var outString = "";
+			// Reads until end of stream, a read error or needStop; text read so far is returned
+			// when stopped.
+			while ((s != null) && (!needStop.Invoke()))
+			{
+				strcount++;
+				try
+				{
+					s = await reader.ReadLineAsync();
+				}
+				catch
+				{
+					// A read error ends the loop like end of stream and keeps what was already
+					// read.
+					s = null;
+				}
+				if (s != null)
+				{
+					// Line breaks are dropped, so lines are joined with nothing between them.
+					outString += s;
+				}
+			}
+			return outString;
+		}
+	}
+}
