@@ -405,7 +405,7 @@ namespace PriroZa
 
             var hasProgress = 0;
 
-            RemoteFileThreaded file = new RemoteFileThreaded(uid, Consts.BrowserUserAgent, url, filePath, (cur, total) =>
+            RemoteFileThreaded file = new RemoteFileThreaded(uid, Common.NordeVia.Consts.BrowserUserAgent, url, filePath, (cur, total) =>
             {
                 if ((cur % 51200L) < 51200L)
                 {

@@ -17,8 +17,6 @@ using Android.Views;
 using Android.Widget;
 using Common.NordeVia;
 using Common.Remote;
-using Common.System;
-using Common.TaskHelper;
 using PriroZa.Helpers;
 using Newtonsoft.Json;
 using Environment = System.Environment;
@@ -87,7 +85,7 @@ namespace PriroZa
                 Log.Debug(TAG, "Builded url: " + url);
 
                 var syncInfo = await new JsonObjectRemoteReader<DataPacket>(
-                    new HttpGetStringReader(url, Consts.BrowserUserAgent, () => false, false)).ReadAsync();
+                    new HttpGetStringReader(url, Common.NordeVia.Consts.BrowserUserAgent, () => false, false)).ReadAsync();
 
                 string imgUrl = activity.Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape 
                     ? syncInfo.LandscapeImg : syncInfo.PortraitImg;
