@@ -230,4 +230,59 @@ namespace PriroZa
 			contextDestroyed = true;
 		}
 	}
+
+	/// <summary>
+	/// One row of the downloads list; a tap on it raises click with the row's position.
+	/// </summary>
+	public class MediaFilesAdapterViewHolder : RecyclerView.ViewHolder
+	{
+		public TextView Title { get; }
+		public ImageView Image { get; }
+		public TextView ContainerFormat { get; }
+		public TextView VideoResolution { get; }
+		public ProgressBar Progress { get; }
+		public View DownloadedMediaInfo { get; }
+		public TextView DownloadedMediaFileSize { get; }
+		public View DownloadingMediaInfo { get; }
+		public TextView DownloadedMediaBytes { get; }
+		public TextView TotalMediaBytes { get; }
+		public TextView DownloadSpeed { get; }
+		public View FailedMediaInfo { get; }
+		public TextView FailedMediaInfoText { get; }
+		public View PausedMediaInfo { get; }
+		public View WaitingMediaInfo { get; }
+		public View ConversionMediaInfo { get; }
+		public View PauseButton { get; }
+		public View ContinueButton { get; }
+
+		public MediaFilesAdapterViewHolder(View itemView, Action<MediaFilesAdapterClickEventArgs> clickListener,
+							Action<MediaFilesAdapterClickEventArgs> longClickListener) : base(itemView)
+		{
+			Title = itemView.FindViewById<TextView>(Resource.Id.title);
+			Image = itemView.FindViewById<ImageView>(Resource.Id.image);
+			ContainerFormat = itemView.FindViewById<TextView>(Resource.Id.container_format);
+			VideoResolution = itemView.FindViewById<TextView>(Resource.Id.video_resolution);
+			Progress = itemView.FindViewById<ProgressBar>(Resource.Id.progress);
+			DownloadedMediaInfo = itemView.FindViewById(Resource.Id.downloaded_media_info);
+			DownloadedMediaFileSize = itemView.FindViewById<TextView>(Resource.Id.downloaded_media_file_size);
+			DownloadingMediaInfo = itemView.FindViewById(Resource.Id.downloading_media_info);
+			DownloadedMediaBytes = itemView.FindViewById<TextView>(Resource.Id.downloaded_media_bytes);
+			TotalMediaBytes = itemView.FindViewById<TextView>(Resource.Id.total_media_bytes);
+			DownloadSpeed = itemView.FindViewById<TextView>(Resource.Id.download_speed);
+			FailedMediaInfo = itemView.FindViewById(Resource.Id.failed_media_info);
+			FailedMediaInfoText = itemView.FindViewById<TextView>(Resource.Id.failed_media_info_text);
+			PausedMediaInfo = itemView.FindViewById(Resource.Id.paused_media_info);
+			WaitingMediaInfo = itemView.FindViewById(Resource.Id.waiting_media_info);
+			ConversionMediaInfo = itemView.FindViewById(Resource.Id.conversion_media_info);
+			PauseButton = itemView.FindViewById(Resource.Id.pause_button);
+			ContinueButton = itemView.FindViewById(Resource.Id.continue_button);
+			itemView.Click += (sender, e) => clickListener(new MediaFilesAdapterClickEventArgs { View = itemView, Position = AdapterPosition });
+		}
+	}
+
+	public class MediaFilesAdapterClickEventArgs : EventArgs
+	{
+		public View View { get; set; }
+		public int Position { get; set; }
+	}
 }

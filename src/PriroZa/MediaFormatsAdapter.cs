@@ -133,4 +133,33 @@ namespace PriroZa
 
 		void OnLongClick(MediaFormatsAdapterClickEventArgs args) => ItemLongClick?.Invoke(this, args);
 	}
+
+	/// <summary>
+	/// One row of the format list; a tap on it raises click with the row's position.
+	/// </summary>
+	public class MediaFormatsAdapterViewHolder : RecyclerView.ViewHolder
+	{
+		public ImageView CheckIcon { get; }
+		public TextView ContainerType { get; }
+		public TextView VideoResolution { get; }
+		public TextView TotalSize { get; }
+		public View TotalSizeLoadProgress { get; }
+
+		public MediaFormatsAdapterViewHolder(View itemView, Action<MediaFormatsAdapterClickEventArgs> clickListener,
+							Action<MediaFormatsAdapterClickEventArgs> longClickListener) : base(itemView)
+		{
+			CheckIcon = itemView.FindViewById<ImageView>(Resource.Id.check_icon);
+			ContainerType = itemView.FindViewById<TextView>(Resource.Id.container_type);
+			VideoResolution = itemView.FindViewById<TextView>(Resource.Id.video_resolution);
+			TotalSize = itemView.FindViewById<TextView>(Resource.Id.total_size);
+			TotalSizeLoadProgress = itemView.FindViewById(Resource.Id.total_size_progress);
+			itemView.Click += (sender, e) => clickListener(new MediaFormatsAdapterClickEventArgs { View = itemView, Position = AdapterPosition });
+		}
+	}
+
+	public class MediaFormatsAdapterClickEventArgs : EventArgs
+	{
+		public View View { get; set; }
+		public int Position { get; set; }
+	}
 }
