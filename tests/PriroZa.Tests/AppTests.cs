@@ -180,14 +180,4 @@ public class AppTests
 		Assert.Equal(text, new FileSizeString(bytes).ShortWithUnits);
 		Assert.Equal(text + "/с", new DownloadSpeedString(bytes).ShortWithUnits);
 	}
-
-	[Fact]
-	public async Task SyncReadsTheNewVersionFromTheAppServer()
-	{
-		TestWeb.Put(AppSettingsManager.SyncUrl, "{\"NewVersion\":{\"VersionCode\":11,\"VersionText\":\"1.1\",\"WhatsNew\":[\"a\",\"b\"],\"Link\":\"http://appserver.example/nv.apk\"}}");
-		await AppSettingsManager.SyncAsync();
-		var version = AppSettingsManager.AppServerSyncData.NewVersion;
-		Assert.Equal((11, "1.1", "http://appserver.example/nv.apk"), (version.VersionCode, version.VersionText, version.Link));
-		Assert.Equal(new[] { "a", "b" }, version.WhatsNew);
-	}
 }

@@ -3,6 +3,10 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+
+// The app keeps static state, as one Android process does, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Starts the web stand-in once, in this process, on a free port, and routes WebRequest and
@@ -11,6 +15,17 @@ using System.Net.Sockets;
 public static class TestWeb
 {
 	public static readonly string Folder = Directory.CreateTempSubdirectory("priroza-web").FullName;
+
+	/// <summary>
+	/// The phone's home, with its sdcard and the app's Personal folder, is a fresh folder.
+	/// </summary>
+	[ModuleInitializer]
+	internal static void UseFreshHome()
+	{
+		var home = Directory.CreateTempSubdirectory("priroza-home").FullName;
+		Directory.CreateDirectory(Path.Combine(home, "Documents"));
+		Environment.SetEnvironmentVariable("HOME", home);
+	}
 
 	static TestWeb()
 	{

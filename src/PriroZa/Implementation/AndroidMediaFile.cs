@@ -60,7 +60,13 @@ namespace PriroZa.Implementation
 			AudioTrackURL = audioFormat?.Url;
 			AudioTrackContainerFormat = audioFormat?.ContainerFormat;
 			TotalBytes = totalBytes;
-			LocalFilePath = Path.Combine(new DownloadPath().Value, Regex.Replace(title, @"[\\/:*?""<>|]", "_") + "." + ContainerFormat.ToLowerInvariant());
+			var name = Regex.Replace(title, @"[\\/:*?""<>|]", "_");
+			LocalFilePath = Path.Combine(new DownloadPath().Value, name + "." + ContainerFormat.ToLowerInvariant());
+			// A file already there keeps its name; the new one gets a number.
+			for (var n = 1; File.Exists(LocalFilePath); ++n)
+			{
+				LocalFilePath = Path.Combine(new DownloadPath().Value, $"{name} ({n}).{ContainerFormat.ToLowerInvariant()}");
+			}
 		}
 
 		public bool Waiting => State == DownloadState.Waiting;

@@ -1,0 +1,174 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Device;
+using PriroZa;
+using Xunit;
+
+/// <summary>
+/// Each job run on the phone stand-in, with the web stand-in serving pages and media made by
+/// ffmpeg, and read off the screen.
+/// </summary>
+public class JobTests
+{
+	const string Watch = "http://m.youtube.com/watch?v=abc";
+
+	static JobTests()
+	{
+		var dir = Directory.CreateTempSubdirectory("priroza-media").FullName;
+		string Make(string name, string args)
+		{
+			var p = Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y {args} \"{Path.Combine(dir, name)}\"") { RedirectStandardError = true });
+			p.WaitForExit();
+			return Path.Combine(dir, name);
+		}
+		const string video = "-f lavfi -i testsrc=duration=2:size=160x120:rate=10";
+		const string audio = "-f lavfi -i sine=duration=2";
+		TestWeb.Put("http://media.example/muxed.mp4", File.ReadAllBytes(Make("muxed.mp4", $"{video} {audio} -c:v libx264 -c:a aac -shortest")));
+		TestWeb.Put("http://media.example/video.mp4", File.ReadAllBytes(Make("video.mp4", $"{video} -c:v libx264")));
+		TestWeb.Put("http://media.example/audio.m4a", File.ReadAllBytes(Make("audio.m4a", $"{audio} -c:a aac")));
+		TestWeb.Put("http://media.example/song.mp3", File.ReadAllBytes(Make("song.mp3", audio)));
+		TestWeb.Put("http://img.example/thumb.png", File.ReadAllBytes(Make("thumb.png", $"{video} -frames:v 1")));
+		TestWeb.Put(Watch, "<script>var ytInitialPlayerResponse = {\"videoDetails\":{\"title\":\"Clip\",\"author\":\"Me\",\"lengthSeconds\":\"2\",\"thumbnail\":{\"thumbnails\":[{\"url\":\"http://img.example/thumb.png\"}]}},"
+			+ "\"streamingData\":{\"formats\":[{\"url\":\"http://media.example/muxed.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"360p\"}],"
+			+ "\"adaptiveFormats\":[{\"url\":\"http://media.example/video.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"480p\"},{\"url\":\"http://media.example/audio.m4a\",\"mimeType\":\"audio/mp4\",\"bitrate\":128000}]}};</script>");
+		TestWeb.Put("http://m.vk.com/video-1_2", "<title>Empty</title>");
+	}
+
+	static string Run(Phone phone, params string[] commands)
+	{
+		// Messages and what was opened show on one screen only, so the screens are kept together.
+		return string.Concat(commands.Select(phone.Run));
+	}
+
+	static string Download(Phone phone, string format)
+	{
+		return Run(phone, "open " + Watch, "tap fab", "tap " + format, "tap fab", "wait 4");
+	}
+
+	[Fact]
+	public void BrowsingOpensSectionsSearchesAndGoesBack()
+	{
+		var phone = new Phone();
+		Assert.Contains("webView WebView https://m.vk.com/video ", Run(phone, "tap vkVideoButton"));
+		Assert.Contains("https://m.vk.com/video?q=cats", Run(phone, "type searchText cats", "tap GoToSearchButton"));
+		Assert.Contains("WebView " + Watch, Run(phone, "type searchText " + Watch, "tap GoToSearchButton"));
+		Assert.Contains("https://m.vk.com/video?q=cats", Run(phone, "back"));
+		Assert.Contains("https://m.vk.com/video?q=cats", Run(phone, "share http://example.com/page"));
+		Assert.Contains("WebView " + Watch, Run(phone, "share " + Watch));
+	}
+
+	[Fact]
+	public void FabShowsOnlyOnVideoPages()
+	{
+		var phone = new Phone();
+		Assert.Contains("fab FloatingActionButton", Run(phone, "open " + Watch));
+		Assert.DoesNotContain("fab FloatingActionButton", Run(phone, "open http://m.youtube.com/feed"));
+	}
+
+	[Fact]
+	public void FormatsAreListedWithSizesAndPickingMovesTheCheck()
+	{
+		var phone = new Phone();
+		var sheet = Run(phone, "open " + Watch, "tap fab");
+		Assert.Contains("title TextView \"Clip\"", sheet);
+		Assert.Contains("image ImageView bitmap 160x120", sheet);
+		Assert.Contains("\"128 kbps\"", sheet);
+		Assert.Matches("checked_white.*\\s+.*\\s+.*\"360p\"\\s+total_size TextView \"[0-9.]+ КБ\"", sheet);
+		Assert.Matches("checked_white.*\\s+.*\\s+.*\"480p\"", Run(phone, "tap 480p"));
+		Assert.Contains("snackbar", Run(phone, "back", "open http://m.vk.com/video-1_2", "tap fab"));
+	}
+
+	[Fact]
+	public void MuxedAndVideoOnlyFormatsEndAsOnePlayableFile()
+	{
+		var phone = new Phone();
+		var folder = new PriroZa.Helpers.DownloadPath().Value;
+		var before = Directory.GetFiles(folder);
+		Assert.Contains("Загрузка завершена: Clip", Download(phone, "360p"));
+		Assert.Contains("Загрузка завершена: Clip", Download(phone, "480p"));
+		var files = Directory.GetFiles(folder).Except(before).ToList();
+		Assert.Equal(2, files.Count);
+		foreach (var file in files)
+		{
+			var probe = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -show_entries stream=codec_type -of csv=p=0 \"{file}\"") { RedirectStandardOutput = true });
+			Assert.Equal("video\naudio\n", probe.StandardOutput.ReadToEnd());
+		}
+	}
+
+	[Fact]
+	public void DownloadWaitsForTheNetworkAndThenGoesOn()
+	{
+		var phone = new Phone();
+		Run(phone, "open " + Watch, "tap fab", "wait 1", "network off", "tap fab", "wait 1");
+		Assert.Contains("Ожидание сети", Run(phone, "tap downloadsButton"));
+		Assert.Contains("Загрузка завершена: Clip", Run(phone, "network on", "wait 6"));
+		Assert.Contains("== DownloadsActivity", Run(phone, "back", "notification 1"));
+	}
+
+	[Fact]
+	public void VkTrackFromThePageDownloadsAsAudio()
+	{
+		var phone = new Phone();
+		Run(phone, "js JSInterface downloadVKMusicMp3 http://img.example/thumb.png Song http://media.example/song.mp3 0:02", "wait 4");
+		Assert.Contains("title TextView \"Song\"", Run(phone, "tap downloadsButton", "tap Аудио"));
+	}
+
+	[Fact]
+	public void DownloadsScreenDeletesBySwipeAndAfterConfirmation()
+	{
+		var phone = new Phone();
+		Download(phone, "360p");
+		var video = Run(phone, "tap downloadsButton", "tap Видео");
+		var rows = video.Split('\n').Count(l => l.Contains("title TextView"));
+		Assert.True(rows > 0);
+		var swiped = Run(phone, "swipe downloads 1");
+		Assert.Equal(rows - 1, swiped.Split('\n').Count(l => l.Contains("title TextView")));
+		Assert.Contains("AlertDialog", Run(phone, "menu action_downloads_delete_all"));
+		Assert.DoesNotContain("title TextView", Run(phone, "tap Да"));
+	}
+
+	[Fact]
+	public void PlayerPlaysAndHandsOnToAnotherPlayer()
+	{
+		var phone = new Phone();
+		Download(phone, "360p");
+		Assert.Contains("== VideoPlayerActivity", Run(phone, "tap downloadsButton", "tap Видео", "tap Clip"));
+		var chooser = Run(phone, "fling 0 -300 100");
+		Assert.Contains("== DownloadsActivity", chooser);
+		Assert.Contains("opened by the system: chooser", chooser);
+	}
+
+	[Fact]
+	public void NewerVersionFromTheServerDownloadsAndOpensTheInstaller()
+	{
+		TestWeb.Put("http://appserver.example/setup.apk", new byte[300000]);
+		var sync = TestWeb.Put(AppSettingsManager.SyncUrl, "{\"NewVersion\":{\"VersionCode\":99,\"VersionText\":\"2.0\",\"Description\":\"Faster\",\"WhatsNew\":[\"Tabs\"],\"Link\":\"http://appserver.example/setup.apk\"}}");
+		try
+		{
+			var phone = new Phone();
+			var screen = Run(phone, "wait 1");
+			Assert.Contains("== NewVersionActivity", screen);
+			Assert.Contains("\"Tabs\"", screen);
+			Assert.Contains("\"Faster\"", screen);
+			Assert.Contains("application/vnd.android.package-archive", Run(phone, "tap downloadButton"));
+		}
+		finally
+		{
+			File.Delete(sync);
+		}
+	}
+
+	[Fact]
+	public void HouseAdShowsOverSearchAndOpensItsTarget()
+	{
+		TestWeb.Put("http://adserver.example/nordevia-en-test-sync-2-0", "{\"Target\":\"http://shop.example/\",\"LandscapeImg\":\"http://img.example/thumb.png\",\"PortraitImg\":\"http://img.example/thumb.png\"}");
+		typeof(MyAdvert).GetField("settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		File.Delete(new MyAdvert(null, "").MyAdvertFilePath);
+		var phone = new Phone();
+		Assert.Contains("== PopupWindow", Run(phone, "wait 1"));
+		Assert.Contains("opened by the system: VIEW http://shop.example/", Run(phone, "tap image"));
+		Assert.Contains("\"DailyCounter\":1", File.ReadAllText(new MyAdvert(null, "").MyAdvertFilePath));
+	}
+}
