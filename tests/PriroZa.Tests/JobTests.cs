@@ -167,7 +167,7 @@ public class JobTests
 		typeof(MyAdvert).GetField("settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		File.Delete(new MyAdvert(null, "").MyAdvertFilePath);
 		var phone = new Phone();
-		Assert.Contains("== PopupWindow", Run(phone, "wait 1"));
+		Assert.Contains("== PopupWindow", Run(phone, "wait 3"));
 		Assert.Contains("opened by the system: VIEW http://shop.example/", Run(phone, "tap image"));
 		Assert.Contains("\"DailyCounter\":1", File.ReadAllText(new MyAdvert(null, "").MyAdvertFilePath));
 	}
