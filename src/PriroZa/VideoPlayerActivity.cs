@@ -37,10 +37,10 @@ namespace PriroZa
 			};
 			videoView.Completion += (s, e) => Finish();
 
-			// Left and right seek by 100 ms a pixel, up asks for another player, down closes.
+			// Left and right seek by 10 ms a pixel, up asks for another player, down closes.
 			gestureDetector = new GestureDetectorCompat(this, new DetectSwipeGestureListener(
-				dx => videoView.SeekTo(System.Math.Max(0, videoView.CurrentPosition - (int)dx * 100)),
-				dx => videoView.SeekTo(videoView.CurrentPosition + (int)dx * 100),
+				dx => videoView.SeekTo(System.Math.Max(0, videoView.CurrentPosition - (int)dx * 10)),
+				dx => videoView.SeekTo(videoView.CurrentPosition + (int)dx * 10),
 				dy => FinishWithResult(Result.FirstUser + 2),
 				dy => Finish()));
 

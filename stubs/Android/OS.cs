@@ -43,10 +43,10 @@ namespace Android.OS
 		public static string DirectoryDownloads => "Download";
 
 		/// <summary>
-		/// $HOME/sdcard, made on first use.
+		/// $HOME/sdcard with its standard Download folder, made on first use.
 		/// </summary>
 		public static Java.IO.File ExternalStorageDirectory =>
-			new Java.IO.File(Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME") ?? ".", "sdcard")).FullName);
+			new Java.IO.File(Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME") ?? ".", "sdcard", DirectoryDownloads)).Parent.FullName);
 	}
 
 	public class PowerManager : Java.Lang.Object
