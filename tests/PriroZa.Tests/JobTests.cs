@@ -98,6 +98,16 @@ public class JobTests
 	}
 
 	[Fact]
+	public void MissingMediaEndsAsAFailedDownload()
+	{
+		TestWeb.Put("http://m.youtube.com/watch?v=gone", "<script>var ytInitialPlayerResponse = {\"videoDetails\":{\"title\":\"Gone\"},\"streamingData\":{\"formats\":[{\"url\":\"http://media.example/gone.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"360p\"}]}};</script>");
+		var phone = new Phone();
+		Run(phone, "open http://m.youtube.com/watch?v=gone", "tap fab", "tap fab", "wait 8");
+		var rows = Run(phone, "tap downloadsButton");
+		Assert.Contains("failed_media_info_text TextView \"Не удалось загрузить файл\"", rows.Substring(rows.IndexOf("\"Gone\"")));
+	}
+
+	[Fact]
 	public void DownloadWaitsForTheNetworkAndThenGoesOn()
 	{
 		var phone = new Phone();
