@@ -130,7 +130,8 @@ public class JobTests
 	{
 		var phone = new Phone();
 		Download(phone, "360p");
-		var video = Run(phone, "tap downloadsButton", "tap Видео");
+		Run(phone, "tap downloadsButton");
+		var video = phone.Run("tap Видео");
 		var rows = video.Split('\n').Count(l => l.Contains("title TextView"));
 		Assert.True(rows > 0);
 		var swiped = Run(phone, "swipe downloads 1");
