@@ -60,12 +60,14 @@ namespace PriroZa.Implementation
 			AudioTrackURL = audioFormat?.Url;
 			AudioTrackContainerFormat = audioFormat?.ContainerFormat;
 			TotalBytes = totalBytes;
+			var folder = new DownloadPath().Value;
 			var name = Regex.Replace(title, @"[\\/:*?""<>|]", "_");
-			LocalFilePath = Path.Combine(new DownloadPath().Value, name + "." + ContainerFormat.ToLowerInvariant());
+			var extension = ContainerFormat.ToLowerInvariant();
+			LocalFilePath = Path.Combine(folder, $"{name}.{extension}");
 			// A file already there keeps its name; the new one gets a number.
 			for (var n = 1; File.Exists(LocalFilePath); ++n)
 			{
-				LocalFilePath = Path.Combine(new DownloadPath().Value, $"{name} ({n}).{ContainerFormat.ToLowerInvariant()}");
+				LocalFilePath = Path.Combine(folder, $"{name} ({n}).{extension}");
 			}
 		}
 
