@@ -42,9 +42,21 @@ public class JobTests
 		return string.Concat(commands.Select(phone.Run));
 	}
 
-	static string Download(Phone phone, string format)
+	/// <summary>
+	/// Runs the commands, then waits up to 30 s until the screens show the text, as a person would on a slow phone.
+	/// </summary>
+	static string Until(Phone phone, string text, params string[] commands)
 	{
-		return Run(phone, "open " + Watch, "tap fab", "tap " + format, "tap fab", "wait 4");
+		var screens = Run(phone, commands);
+		for (var i = 0; i < 30 && !screens.Contains(text); i++)
+			screens += phone.Run("wait 1");
+		return screens;
+	}
+
+	static string Download(Phone phone, string format, string done = "Загрузка завершена: Clip")
+	{
+		Until(phone, "== BottomSheetDialog", "open " + Watch, "tap fab");
+		return Until(phone, done, "tap " + format, "tap fab");
 	}
 
 	[Fact]
@@ -71,13 +83,13 @@ public class JobTests
 	public void FormatsAreListedWithSizesAndPickingMovesTheCheck()
 	{
 		var phone = new Phone();
-		var sheet = Run(phone, "open " + Watch, "tap fab");
+		var sheet = Until(phone, "== BottomSheetDialog", "open " + Watch, "tap fab");
 		Assert.Contains("title TextView \"Clip\"", sheet);
 		Assert.Contains("image ImageView bitmap 160x120", sheet);
 		Assert.Contains("\"128 kbps\"", sheet);
 		Assert.Matches("checked_white.*\\s+.*\\s+.*\"360p\"\\s+total_size TextView \"[0-9.]+ КБ\"", sheet);
 		Assert.Matches("checked_white.*\\s+.*\\s+.*\"480p\"", Run(phone, "tap 480p"));
-		Assert.Contains("snackbar", Run(phone, "back", "open http://m.vk.com/video-1_2", "tap fab"));
+		Assert.Contains("snackbar", Until(phone, "snackbar", "back", "open http://m.vk.com/video-1_2", "tap fab"));
 	}
 
 	[Fact]
@@ -87,7 +99,7 @@ public class JobTests
 		var folder = new PriroZa.Helpers.DownloadPath().Value;
 		var before = Directory.GetFiles(folder);
 		Assert.Contains("Загрузка завершена: Clip", Download(phone, "360p"));
-		Assert.Contains("Загрузка завершена: Clip", Download(phone, "480p"));
+		Assert.Contains("notification 2: Загрузка завершена: Clip", Download(phone, "480p", "notification 2: Загрузка завершена"));
 		var files = Directory.GetFiles(folder).Except(before).ToList();
 		Assert.Equal(2, files.Count);
 		foreach (var file in files)
@@ -102,8 +114,8 @@ public class JobTests
 	{
 		TestWeb.Put("http://m.youtube.com/watch?v=gone", "<script>var ytInitialPlayerResponse = {\"videoDetails\":{\"title\":\"Gone\"},\"streamingData\":{\"formats\":[{\"url\":\"http://media.example/gone.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"360p\"}]}};</script>");
 		var phone = new Phone();
-		Run(phone, "open http://m.youtube.com/watch?v=gone", "tap fab", "tap fab", "wait 8");
-		var rows = Run(phone, "tap downloadsButton");
+		Until(phone, "== BottomSheetDialog", "open http://m.youtube.com/watch?v=gone", "tap fab");
+		var rows = Until(phone, "Не удалось загрузить файл", "tap fab", "tap downloadsButton");
 		Assert.Contains("failed_media_info_text TextView \"Не удалось загрузить файл\"", rows.Substring(rows.IndexOf("\"Gone\"")));
 	}
 
@@ -111,9 +123,9 @@ public class JobTests
 	public void DownloadWaitsForTheNetworkAndThenGoesOn()
 	{
 		var phone = new Phone();
-		Run(phone, "open " + Watch, "tap fab", "wait 1", "network off", "tap fab", "wait 1");
-		Assert.Contains("Ожидание сети", Run(phone, "tap downloadsButton"));
-		Assert.Contains("Загрузка завершена: Clip", Run(phone, "network on", "wait 6"));
+		Until(phone, "== BottomSheetDialog", "open " + Watch, "tap fab");
+		Assert.Contains("Ожидание сети", Until(phone, "Ожидание сети", "network off", "tap fab", "tap downloadsButton"));
+		Assert.Contains("Загрузка завершена: Clip", Until(phone, "Загрузка завершена: Clip", "network on"));
 		Assert.Contains("== DownloadsActivity", Run(phone, "back", "notification 1"));
 	}
 
@@ -159,11 +171,11 @@ public class JobTests
 		try
 		{
 			var phone = new Phone();
-			var screen = Run(phone, "wait 1");
+			var screen = Until(phone, "\"Faster\"", "wait 1");
 			Assert.Contains("== NewVersionActivity", screen);
 			Assert.Contains("\"Tabs\"", screen);
 			Assert.Contains("\"Faster\"", screen);
-			Assert.Contains("application/vnd.android.package-archive", Run(phone, "tap downloadButton"));
+			Assert.Contains("application/vnd.android.package-archive", Until(phone, "application/vnd.android.package-archive", "tap downloadButton"));
 		}
 		finally
 		{
@@ -178,7 +190,7 @@ public class JobTests
 		typeof(MyAdvert).GetField("settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		File.Delete(new MyAdvert(null, "").MyAdvertFilePath);
 		var phone = new Phone();
-		Assert.Contains("== PopupWindow", Run(phone, "wait 3"));
+		Assert.Contains("== PopupWindow", Until(phone, "== PopupWindow", "wait 1"));
 		Assert.Contains("opened by the system: VIEW http://shop.example/", Run(phone, "tap image"));
 		Assert.Contains("\"DailyCounter\":1", File.ReadAllText(new MyAdvert(null, "").MyAdvertFilePath));
 	}
