@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
+using Common.Remote;
 using Newtonsoft.Json;
+using PriroZa.Helpers;
 using PriroZa.Interfaces;
 
 namespace PriroZa.Implementation
@@ -48,7 +50,8 @@ namespace PriroZa.Implementation
 		}
 
 		/// <summary>
-		/// A running download sees Stopped and ends, removing its own parts.
+		/// Removes the file, the temporary tracks that DownloadService names beside it, and the
+		/// parts of each, which a paused, waiting or failed download leaves.
 		/// </summary>
 		public void Delete(IMediaFile mediaFile)
 		{
@@ -57,8 +60,12 @@ namespace PriroZa.Implementation
 				files.Remove(file);
 			file.Changed -= OnMediaFileChanged;
 			file.Stop();
-			if (File.Exists(file.LocalFilePath))
-				File.Delete(file.LocalFilePath);
+			var track = Path.Combine(new DownloadPath().DefaultPath, Path.GetFileName(file.LocalFilePath));
+			foreach (var path in new[] { file.LocalFilePath, track + ".bak", track + "." + file.AudioTrackContainerFormat })
+			{
+				new RemoteFileThreaded(file.Uid, null, null, path, null, null).Cleanup();
+				File.Delete(path);
+			}
 			Save();
 			MediaFilesCountChanged?.Invoke(this);
 		}
