@@ -18,7 +18,6 @@ namespace Android.App
 		public string Theme { get; set; }
 		public bool MainLauncher { get; set; }
 		public ConfigChanges ConfigurationChanges { get; set; }
-		public ScreenOrientation ScreenOrientation { get; set; }
 		public LaunchMode LaunchMode { get; set; }
 	}
 
@@ -43,8 +42,7 @@ namespace Android.App
 	public enum Result
 	{
 		Canceled = 0,
-		FirstUser = 1,
-		Ok = -1
+		FirstUser = 1
 	}
 
 	public class Application : Context
@@ -174,8 +172,6 @@ namespace Android.App
 	[Flags]
 	public enum StartCommandFlags
 	{
-		Redelivery = 1,
-		Retry = 2
 	}
 
 	public abstract class Service : Context
@@ -223,7 +219,6 @@ namespace Android.App
 		}
 
 		public Context Context { get; }
-		public bool IsShowing => window != null;
 
 		public void SetContentView(int layoutResID) => content = LayoutInflater.From(Context).Inflate(layoutResID, null);
 
@@ -358,11 +353,9 @@ namespace Android.App
 		public NotificationChannel(string id, string name, NotificationImportance importance)
 		{
 			Id = id;
-			Name = name;
 		}
 
 		public string Id { get; }
-		public string Name { get; }
 		public NotificationVisibility LockscreenVisibility { get; set; }
 
 		public void EnableVibration(bool vibration)

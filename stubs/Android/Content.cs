@@ -78,10 +78,6 @@ namespace Android.Content
 		Intent chooserTarget;
 		string chooserTitle;
 
-		public Intent()
-		{
-		}
-
 		public Intent(string action, Android.Net.Uri uri = null)
 		{
 			Action = action;
@@ -152,8 +148,6 @@ namespace Android.Content
 
 	public interface IDialogInterface
 	{
-		void Dismiss();
-		void Cancel();
 	}
 
 	public interface IDialogInterfaceOnDismissListener
@@ -170,10 +164,7 @@ namespace Android.Content
 	{
 		public DialogClickEventArgs(int which)
 		{
-			Which = which;
 		}
-
-		public int Which { get; }
 	}
 }
 
@@ -188,18 +179,7 @@ namespace Android.Content.PM
 
 	public enum LaunchMode
 	{
-		Multiple = 0,
-		SingleTop = 1,
-		SingleTask = 2,
-		SingleInstance = 3
-	}
-
-	public enum ScreenOrientation
-	{
-		Unspecified = -1,
-		Landscape = 0,
-		Portrait = 1,
-		Sensor = 4
+		SingleTask = 2
 	}
 
 	[Flags]
@@ -211,7 +191,6 @@ namespace Android.Content.PM
 	public class PackageInfo : Java.Lang.Object
 	{
 		public int VersionCode { get; internal set; }
-		public string VersionName { get; internal set; }
 	}
 
 	public class ResolveInfo : Java.Lang.Object
@@ -226,7 +205,7 @@ namespace Android.Content.PM
 		/// Only this app is known; its versions come from AndroidManifest.xml.
 		/// </summary>
 		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == AppRes.Package
-			? new PackageInfo { VersionCode = int.Parse(AppRes.ManifestValue("versionCode")), VersionName = AppRes.ManifestValue("versionName") }
+			? new PackageInfo { VersionCode = int.Parse(AppRes.ManifestValue("versionCode")) }
 			: throw new NameNotFoundException(packageName);
 
 		public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
@@ -245,7 +224,6 @@ namespace Android.Content.Res
 {
 	public enum Orientation
 	{
-		Undefined = 0,
 		Portrait = 1,
 		Landscape = 2
 	}

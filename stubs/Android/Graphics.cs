@@ -33,11 +33,6 @@ namespace Android.Graphics
 			data?.SaveTo(stream);
 			return data != null;
 		}
-
-		public void Recycle()
-		{
-			sk.Dispose();
-		}
 	}
 
 	public static class BitmapFactory
@@ -89,9 +84,6 @@ namespace Android.Graphics.Drawables
 	{
 		public ColorDrawable(Color color)
 		{
-			Color = color;
 		}
-
-		public Color Color { get; }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Android's graphics value types (Rect, Color, Point, Format): plain structs and classes.
+// Stand-in for Android's graphics value types (Rect, Color, Format): plain structs and classes.
 namespace Android.Graphics
 {
 	public class Rect : Java.Lang.Object
@@ -18,21 +18,6 @@ namespace Android.Graphics
 		}
 
 		public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
-	}
-
-	public class Point : Java.Lang.Object
-	{
-		public int X, Y;
-
-		public Point()
-		{
-		}
-
-		public Point(int x, int y)
-		{
-			X = x;
-			Y = y;
-		}
 	}
 
 	public struct Color

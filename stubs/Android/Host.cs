@@ -87,8 +87,6 @@ namespace Android.Runtime
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(error);
 		}
 
-		public override SynchronizationContext CreateCopy() => this;
-
 		/// <summary>
 		/// Counts HTTP requests in flight (from .NET's HttpClient diagnostics), whose answers will come back as posts.
 		/// </summary>

@@ -41,8 +41,6 @@ namespace Java.IO
 		}
 
 		public string AbsolutePath { get; }
-
-		public override string ToString() => AbsolutePath;
 	}
 }
 

@@ -14,8 +14,6 @@ namespace Android.OS
 
 		public void PutString(string key, string value) => values[key] = value;
 
-		public void PutInt(string key, int value) => values[key] = value;
-
 		public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
 
 		public int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
@@ -102,7 +100,6 @@ namespace Android.Util
 
 		public static void Debug(string tag, string msg) => Write('D', tag, msg);
 		public static void Info(string tag, string msg) => Write('I', tag, msg);
-		public static void Warn(string tag, string msg) => Write('W', tag, msg);
 		public static void Error(string tag, string msg) => Write('E', tag, msg);
 	}
 
@@ -145,8 +142,6 @@ namespace Android.Media
 	{
 		public class ErrorEventArgs : EventArgs
 		{
-			public int What { get; set; }
-			public int Extra { get; set; }
 		}
 	}
 }

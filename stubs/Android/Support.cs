@@ -247,7 +247,7 @@ namespace Android.Support.V7.Widget.Helper
 {
 	public class ItemTouchHelper : Java.Lang.Object
 	{
-		public const int Up = 1, Down = 2, Left = 4, Right = 8, Start = 16, End = 32;
+		public const int Left = 4, Right = 8;
 		internal readonly Callback callback;
 
 		public ItemTouchHelper(Callback callback)
@@ -369,7 +369,7 @@ namespace Android.Support.Design.Widget
 
 	public class Snackbar : Java.Lang.Object
 	{
-		public const int LengthShort = -1, LengthLong = 0;
+		public const int LengthLong = 0;
 		readonly string text;
 
 		Snackbar(string text)

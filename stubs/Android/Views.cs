@@ -111,11 +111,9 @@ namespace Android.Views
 			public TouchEventArgs(bool handled, MotionEvent e)
 			{
 				Handled = handled;
-				Event = e;
 			}
 
 			public bool Handled { get; set; }
-			public MotionEvent Event { get; }
 		}
 	}
 
@@ -181,12 +179,7 @@ namespace Android.Views
 
 			public LayoutParams(int width, int height)
 			{
-				Width = width;
-				Height = height;
 			}
-
-			public int Width { get; set; }
-			public int Height { get; set; }
 		}
 	}
 
@@ -194,9 +187,7 @@ namespace Android.Views
 	public enum GravityFlags
 	{
 		CenterHorizontal = 1,
-		CenterVertical = 16,
 		Center = 17,
-		Top = 48,
 		Bottom = 80
 	}
 
@@ -243,7 +234,6 @@ namespace Android.Views
 
 	public interface IMenu
 	{
-		IMenuItem FindItem(int id);
 	}
 
 	internal class MenuItem : Java.Lang.Object, IMenuItem
@@ -261,8 +251,6 @@ namespace Android.Views
 	internal class Menu : Java.Lang.Object, IMenu
 	{
 		internal readonly List<MenuItem> Items = new List<MenuItem>();
-
-		public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
 	}
 
 	public class MenuInflater : Java.Lang.Object
@@ -273,9 +261,7 @@ namespace Android.Views
 	public enum MotionEventActions
 	{
 		Down = 0,
-		Up = 1,
-		Move = 2,
-		Cancel = 3
+		Up = 1
 	}
 
 	/// <summary>
@@ -288,14 +274,12 @@ namespace Android.Views
 			Action = action;
 			RawX = x;
 			RawY = y;
-			DownTime = downTime;
 			EventTime = eventTime;
 		}
 
 		public MotionEventActions Action { get; }
 		public float RawX { get; }
 		public float RawY { get; }
-		public long DownTime { get; }
 		public long EventTime { get; }
 
 		public float GetX() => RawX;

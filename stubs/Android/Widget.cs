@@ -116,13 +116,6 @@ namespace Android.Widget
 		}
 	}
 
-	public class RelativeLayout : ViewGroup
-	{
-		public RelativeLayout(Context context) : base(context)
-		{
-		}
-	}
-
 	public interface IListAdapter
 	{
 		int Count { get; }
@@ -181,8 +174,7 @@ namespace Android.Widget
 
 	public enum ToastLength
 	{
-		Short = 0,
-		Long = 1
+		Short = 0
 	}
 
 	public class Toast : Java.Lang.Object
@@ -208,8 +200,6 @@ namespace Android.Widget
 		{
 			content = contentView;
 		}
-
-		public bool IsShowing => window != null;
 
 		public void SetBackgroundDrawable(Drawable background)
 		{
@@ -242,8 +232,6 @@ namespace Android.Widget
 		public event EventHandler Completion;
 		public event EventHandler<Android.Media.MediaPlayer.ErrorEventArgs> Error;
 
-		public int Duration => duration;
-		public bool IsPlaying => playing;
 		public int CurrentPosition => playing ? Math.Min(duration, position + (int)(DateTime.Now - since).TotalMilliseconds) : position;
 
 		public void SetVideoPath(string path)
@@ -267,7 +255,7 @@ namespace Android.Widget
 				{
 					if (seconds < 0)
 					{
-						Error?.Invoke(this, new Android.Media.MediaPlayer.ErrorEventArgs { What = 1, Extra = -1004 });
+						Error?.Invoke(this, new Android.Media.MediaPlayer.ErrorEventArgs());
 						return;
 					}
 					duration = (int)(seconds * 1000);
@@ -286,14 +274,6 @@ namespace Android.Widget
 				position = 0;
 			playing = true;
 			since = DateTime.Now;
-			Schedule();
-		}
-
-		public void Pause()
-		{
-			startWanted = false;
-			position = CurrentPosition;
-			playing = false;
 			Schedule();
 		}
 
