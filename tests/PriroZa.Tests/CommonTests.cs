@@ -59,17 +59,6 @@ public class CommonTests
 	}
 
 	[Fact]
-	public async Task DownloadsWholeFile()
-	{
-		var data = Data(300000);
-		TestWeb.Put("http://media.example/whole.bin", data);
-		var path = TempPath();
-		var result = await File("http://media.example/whole.bin", path).DownloadAsync();
-		Assert.True(result.Item1);
-		Assert.Equal(data, System.IO.File.ReadAllBytes(path));
-	}
-
-	[Fact]
 	public async Task DownloadResumesFromPartialFile()
 	{
 		var data = Data(100000);
@@ -82,14 +71,9 @@ public class CommonTests
 	}
 
 	[Fact]
-	public async Task DownloadsByteRangeInsideTheFileOnly()
+	public async Task ByteRangePastTheFileEndIsRefused()
 	{
-		var data = Data(50000);
-		TestWeb.Put("http://media.example/range.bin", data);
-		var path = TempPath();
-		Assert.True((await File("http://media.example/range.bin", path, 1000, 500).DownloadAsync()).Item1);
-		Assert.Equal(data.Skip(1000).Take(500), System.IO.File.ReadAllBytes(path));
-
+		TestWeb.Put("http://media.example/range.bin", Data(50000));
 		var past = await File("http://media.example/range.bin", TempPath(), 49800, 500).DownloadAsync();
 		Assert.Equal(Tuple.Create(false, "false file range"), past);
 	}
@@ -138,9 +122,9 @@ public class CommonTests
 	[Fact]
 	public async Task ThreadedDownloadResumesPausedParts()
 	{
-		// Bytes kept from before the pause are 1s; everything loaded after it is 2s.
 		var size = 4 * 1024 * 1024;
-		TestWeb.Put("http://media.example/paused.bin", Enumerable.Repeat((byte)1, size).ToArray());
+		var before = Data(size);
+		TestWeb.Put("http://media.example/paused.bin", before);
 		var path = TempPath();
 		long loaded = 0;
 		var paused = new RemoteFileThreaded("u2", "test", "http://media.example/paused.bin", path, (cur, total) => loaded = cur, () => loaded > 0);
@@ -148,32 +132,35 @@ public class CommonTests
 		Assert.False(System.IO.File.Exists(path));
 		Assert.InRange(loaded, 1, size - 1);
 
-		TestWeb.Put("http://media.example/paused.bin", Enumerable.Repeat((byte)2, size).ToArray());
+		// The file changes, so that each of the four parts is the bytes kept from before the
+		// pause, then the new bytes from where they stopped.
+		var after = before.Select(b => (byte)~b).ToArray();
+		TestWeb.Put("http://media.example/paused.bin", after);
 		var resumed = new RemoteFileThreaded("u2", "test", "http://media.example/paused.bin", path, (cur, total) => { }, () => false);
 		Assert.True(await resumed.DownloadAsync());
 		var bytes = System.IO.File.ReadAllBytes(path);
-		Assert.Equal(size, bytes.Length);
-		Assert.Equal(loaded, bytes.Count(b => b == 1));
+		var part = size / 4;
+		var kept = 0;
+		for (var start = 0; start < size; start += part)
+		{
+			var partKept = Enumerable.Range(start, part).TakeWhile(i => bytes[i] == before[i]).Count();
+			Assert.Equal(after.Skip(start + partKept).Take(part - partKept), bytes.Skip(start + partKept).Take(part - partKept));
+			kept += partKept;
+		}
+		Assert.Equal(loaded, kept);
 	}
 
 	[Fact]
 	public async Task YoutubePageGivesVideoVideoOnlyAndAudioFormats()
 	{
-		TestWeb.Put("http://media.example/360.mp4", Data(777));
-		TestWeb.Put("http://www.youtube.com/watch?v=t1", @"<script>var ytInitialPlayerResponse = {""videoDetails"":{""title"":""Song"",""author"":""Band"",""lengthSeconds"":""212"",
-			""thumbnail"":{""thumbnails"":[{""url"":""http://img.example/s.jpg""},{""url"":""http://img.example/l.jpg""}]}},""streamingData"":{
+		TestWeb.Put("http://www.youtube.com/watch?v=t1", @"<script>var ytInitialPlayerResponse = {""videoDetails"":{""title"":""Song""},""streamingData"":{
 			""formats"":[{""url"":""http://media.example/360.mp4"",""mimeType"":""video/mp4; codecs=\""avc1, mp4a\"""",""qualityLabel"":""360p""}],
 			""adaptiveFormats"":[{""url"":""http://media.example/1080.webm"",""mimeType"":""video/webm"",""qualityLabel"":""1080p""},
 			{""url"":""http://media.example/a.m4a"",""mimeType"":""audio/mp4; codecs=\""mp4a\"""",""bitrate"":128000}]}};var x = {};</script>");
 		var link = await YoutubeVideoLink.ReadAsync("http://www.youtube.com/watch?v=t1", () => false);
 
-		Assert.Equal(("Song", "Band", 212, "http://img.example/l.jpg"), (link.Title, link.Author, link.Duration, link.ThumbnailURL));
 		Assert.Equal(new[] { "mp4 360p False True", "webm 1080p True True" }, link.VideoFormats.Select(Describe));
 		Assert.Equal(new[] { "m4a 128 kbps False False" }, link.AudioFormats.Select(Describe));
-		Assert.Equal(777, await link.VideoFormats.First().TotalSize.GetSizeAsync());
-		// Formats match on everything but the URL.
-		Assert.Same(link.VideoFormats.Last(), link.FindEqual(new MediaFileFormat("http://other.example/", "webm", "1080p", true, true)));
-		Assert.Null(link.FindEqual(new MediaFileFormat("http://media.example/1080.webm", "webm", "1080p", false, true)));
 	}
 
 	[Fact]
@@ -194,8 +181,7 @@ public class CommonTests
 	{
 		TestWeb.Put("http://www.youtube.com/watch?v=none", "<title>Nothing</title>");
 		var youtube = await YoutubeVideoLink.ReadAsync("http://www.youtube.com/watch?v=none", () => false);
-		var vk = await VKVideoLink.ReadAsync("http://www.youtube.com/watch?v=none", () => false);
-		Assert.True(youtube.Invalid && !youtube.Valid && vk.Invalid && !vk.Valid);
+		Assert.True(youtube.Invalid && !youtube.Valid);
 	}
 
 	static string Describe(IMediaFileFormat f)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Device;
 using PriroZa;
 using Xunit;
@@ -13,6 +14,9 @@ using Xunit;
 public class JobTests
 {
 	const string Watch = "http://m.youtube.com/watch?v=abc";
+	const string SlowWatch = "http://m.youtube.com/watch?v=slow";
+	// Bytes that differ along the file, so that a part resumed at a wrong place differs.
+	static readonly byte[] SlowData = Enumerable.Range(0, 1024 * 1024 + 3).Select(i => (byte)(i * 7 % 251)).ToArray();
 
 	static JobTests()
 	{
@@ -34,6 +38,8 @@ public class JobTests
 			+ "\"streamingData\":{\"formats\":[{\"url\":\"http://media.example/muxed.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"360p\"}],"
 			+ "\"adaptiveFormats\":[{\"url\":\"http://media.example/video.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"480p\"},{\"url\":\"http://media.example/audio.m4a\",\"mimeType\":\"audio/mp4\",\"bitrate\":128000}]}};</script>");
 		TestWeb.Put("http://m.vk.com/video-1_2", "<title>Empty</title>");
+		TestWeb.Put(SlowWatch, "<script>var ytInitialPlayerResponse = {\"videoDetails\":{\"title\":\"Slow\",\"thumbnail\":{\"thumbnails\":[{\"url\":\"http://img.example/thumb.png\"}]}},\"streamingData\":{\"formats\":[{\"url\":\"" + TestWeb.Slow(SlowData)
+			+ "slow.mp4\",\"mimeType\":\"video/mp4\",\"qualityLabel\":\"360p\"}]}};</script>");
 	}
 
 	static string Run(Phone phone, params string[] commands)
@@ -57,6 +63,25 @@ public class JobTests
 	{
 		Until(phone, "== BottomSheetDialog", "open " + Watch, "tap fab");
 		return Until(phone, done, "tap " + format, "tap fab");
+	}
+
+	/// <summary>
+	/// Starts a download of the slowly served file and shows its running row.
+	/// </summary>
+	static void StartSlow(Phone phone)
+	{
+		Until(phone, "== BottomSheetDialog", "open " + SlowWatch, "tap fab");
+		Until(phone, "pause_button", "tap fab", "tap downloadsButton");
+	}
+
+	static string Progress(string screens)
+	{
+		return Regex.Matches(screens, @"progress ProgressBar (\S+)").Last().Groups[1].Value;
+	}
+
+	static void AssertSlowFileIsWhole()
+	{
+		Assert.Equal(SlowData, File.ReadAllBytes(DownloadsActivity.MediaFiles.VideoMediaFiles.First().LocalFilePath));
 	}
 
 	[Fact]
@@ -120,12 +145,25 @@ public class JobTests
 	}
 
 	[Fact]
+	public void PausedDownloadContinuesWhereItStopped()
+	{
+		var phone = new Phone();
+		StartSlow(phone);
+		var paused = Progress(Until(phone, "Приостановлено", "tap pause_button", "wait 1"));
+		Assert.Equal(paused, Progress(Run(phone, "wait 2")));
+		Assert.NotEqual("0/" + SlowData.Length, paused);
+		Assert.Contains("Загрузка завершена: Slow", Until(phone, "Загрузка завершена: Slow", "tap continue_button"));
+		AssertSlowFileIsWhole();
+	}
+
+	[Fact]
 	public void DownloadWaitsForTheNetworkAndThenGoesOn()
 	{
 		var phone = new Phone();
-		Until(phone, "== BottomSheetDialog", "open " + Watch, "tap fab");
-		Assert.Contains("Ожидание сети", Until(phone, "Ожидание сети", "network off", "tap fab", "tap downloadsButton"));
-		Assert.Contains("Загрузка завершена: Clip", Until(phone, "Загрузка завершена: Clip", "network on"));
+		StartSlow(phone);
+		Assert.Contains("Ожидание сети", Until(phone, "Ожидание сети", "network off"));
+		Assert.Contains("Загрузка завершена: Slow", Until(phone, "Загрузка завершена: Slow", "network on"));
+		AssertSlowFileIsWhole();
 		Assert.Contains("== DownloadsActivity", Run(phone, "back", "notification 1"));
 	}
 
@@ -133,8 +171,8 @@ public class JobTests
 	public void VkTrackFromThePageDownloadsAsAudio()
 	{
 		var phone = new Phone();
-		Run(phone, "js JSInterface downloadVKMusicMp3 http://img.example/thumb.png Song http://media.example/song.mp3 0:02", "wait 4");
-		Assert.Contains("title TextView \"Song\"", Run(phone, "tap downloadsButton", "tap Аудио"));
+		Assert.Contains("title TextView \"Song\"", Until(phone, "title TextView \"Song\"",
+			"js JSInterface downloadVKMusicMp3 http://img.example/thumb.png Song http://media.example/song.mp3 0:02", "tap downloadsButton", "tap Аудио"));
 	}
 
 	[Fact]
@@ -142,14 +180,19 @@ public class JobTests
 	{
 		var phone = new Phone();
 		Download(phone, "360p");
-		Run(phone, "tap downloadsButton");
-		var video = phone.Run("tap Видео");
-		var rows = video.Split('\n').Count(l => l.Contains("title TextView"));
-		Assert.True(rows > 0);
-		var swiped = Run(phone, "swipe downloads 1");
-		Assert.Equal(rows - 1, swiped.Split('\n').Count(l => l.Contains("title TextView")));
-		Assert.Contains("AlertDialog", Run(phone, "menu action_downloads_delete_all"));
+		StartSlow(phone);
+		Until(phone, "Приостановлено", "tap pause_button");
+		var paused = DownloadsActivity.MediaFiles.DownloadableMediaFiles.First().LocalFilePath;
+		string[] FilesLeft(string path) => Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path) + "*");
+		Assert.NotEmpty(FilesLeft(paused));
+		Assert.DoesNotContain("\"Slow\"", Run(phone, "swipe downloads 1"));
+		Assert.Empty(FilesLeft(paused));
+
+		var finished = DownloadsActivity.MediaFiles.VideoMediaFiles.Select(f => f.LocalFilePath).ToList();
+		Assert.NotEmpty(finished);
+		Assert.Contains("AlertDialog", Run(phone, "tap Видео", "menu action_downloads_delete_all"));
 		Assert.DoesNotContain("title TextView", Run(phone, "tap Да"));
+		Assert.Empty(finished.SelectMany(FilesLeft));
 	}
 
 	[Fact]

@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 
 // The app keeps static state, as one Android process does, so the tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -56,5 +58,53 @@ public static class TestWeb
 	public static string Put(string url, string content)
 	{
 		return Put(url, System.Text.Encoding.UTF8.GetBytes(content));
+	}
+
+	/// <summary>
+	/// Serves content at a loopback URL, honouring Range, in 2 KB pieces 100 ms apart, so that a
+	/// download of it lasts long enough to be paused. Loopback goes around the proxy, but not
+	/// around the phone's network switch.
+	/// </summary>
+	public static string Slow(byte[] content)
+	{
+		var server = new TcpListener(IPAddress.Loopback, 0);
+		server.Start();
+		_ = Task.Run(async () =>
+		{
+			while (true)
+			{
+				var client = await server.AcceptTcpClientAsync();
+				_ = Task.Run(async () =>
+				{
+					using (client)
+					{
+						var stream = client.GetStream();
+						var request = new StreamReader(stream);
+						long from = 0;
+						string line;
+						while (!string.IsNullOrEmpty(line = await request.ReadLineAsync()))
+						{
+							var range = Regex.Match(line, @"^Range: bytes=(\d+)-", RegexOptions.IgnoreCase);
+							if (range.Success) from = long.Parse(range.Groups[1].Value);
+						}
+						var status = from > 0 ? $"206 Partial Content\r\nContent-Range: bytes {from}-{content.Length - 1}/{content.Length}" : "200 OK";
+						try
+						{
+							await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Length: {content.Length - from}\r\nConnection: close\r\n\r\n"));
+							for (var i = (int)from; i < content.Length; i += 2048)
+							{
+								await stream.WriteAsync(content, i, Math.Min(2048, content.Length - i));
+								await Task.Delay(100);
+							}
+						}
+						catch (IOException)
+						{
+							// The app closed the connection: a pause, or a new range.
+						}
+					}
+				});
+			}
+		});
+		return $"http://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}/";
 	}
 }
