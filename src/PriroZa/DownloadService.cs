@@ -534,12 +534,9 @@ namespace PriroZa
                 return null;
             }
 
-            string file_path = mf.LocalFilePath;
-            string temp_folder = GetTempPath();
-
             // Temporary name example: "clip.mp4" with an m4a container becomes "clip.mp4.m4a" in
             // the default download folder.
-            file_path = Path.Combine(temp_folder, (new FileInfo(file_path)).Name + "." + mf.AudioTrackContainerFormat);
+            string file_path = TempTrackPath(mf, mf.AudioTrackContainerFormat);
 
             // The video byte count is captured once before the audio transfer starts.
             var downloadedVideoFileBytes = (mf as IDownloadable).DownloadedBytes;
@@ -558,9 +555,8 @@ namespace PriroZa
 
             if(needMediaJoin)
             {
-                string temp_folder = GetTempPath();
                 // Example: "clip.mp4" becomes "clip.mp4.bak".
-                file_path = Path.Combine(temp_folder, (new FileInfo(file_path)).Name + ".bak");
+                file_path = TempTrackPath(mf, "bak");
             }
 
             Download(startedId, mf.Uid, mf.Url, file_path, (cur) =>
@@ -571,10 +567,19 @@ namespace PriroZa
             return file_path;
         }
 
-        private string GetTempPath()
+        private static string GetTempPath()
         {
             var container_folder = new Helpers.DownloadPath().DefaultPath;
             return container_folder;
+        }
+
+        /// <summary>
+        /// A track kept apart until the join: the file's name with the extension added, in the
+        /// temporary folder.
+        /// </summary>
+        internal static string TempTrackPath(IMediaFile mf, string extension)
+        {
+            return Path.Combine(GetTempPath(), (new FileInfo(mf.LocalFilePath)).Name + "." + extension);
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Android.Content;
 using Common.Remote;
 using Newtonsoft.Json;
-using PriroZa.Helpers;
 using PriroZa.Interfaces;
 
 namespace PriroZa.Implementation
@@ -60,8 +59,7 @@ namespace PriroZa.Implementation
 				files.Remove(file);
 			file.Changed -= OnMediaFileChanged;
 			file.Stop();
-			var track = Path.Combine(new DownloadPath().DefaultPath, Path.GetFileName(file.LocalFilePath));
-			foreach (var path in new[] { file.LocalFilePath, track + ".bak", track + "." + file.AudioTrackContainerFormat })
+			foreach (var path in new[] { file.LocalFilePath, DownloadService.TempTrackPath(file, "bak"), DownloadService.TempTrackPath(file, file.AudioTrackContainerFormat) })
 			{
 				new RemoteFileThreaded(file.Uid, null, null, path, null, null).Cleanup();
 				File.Delete(path);
