@@ -68,6 +68,12 @@ public class CommonTests
 		System.IO.File.WriteAllBytes(path, new byte[40000]);
 		Assert.True((await File("http://media.example/resume.bin", path).DownloadAsync()).Item1);
 		Assert.Equal(new byte[40000].Concat(data.Skip(40000)), System.IO.File.ReadAllBytes(path));
+
+		// A connection closed before the end is resumed, not taken for the whole file.
+		var cut = Data(20000);
+		var cutPath = TempPath();
+		Assert.True((await File(TestWeb.Slow(cut, 8192), cutPath, 1, cut.Length - 1).DownloadAsync()).Item1);
+		Assert.Equal(cut.Skip(1), System.IO.File.ReadAllBytes(cutPath));
 	}
 
 	[Fact]

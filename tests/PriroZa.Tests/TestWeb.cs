@@ -63,9 +63,10 @@ public static class TestWeb
 	/// <summary>
 	/// Serves content at a loopback URL, honouring Range, in 2 KB pieces 100 ms apart, so that a
 	/// download of it lasts long enough to be paused. Loopback goes around the proxy, but not
-	/// around the phone's network switch.
+	/// around the phone's network switch. With cut, a ranged answer has no length and ends after at
+	/// most cut bytes.
 	/// </summary>
-	public static string Slow(byte[] content)
+	public static string Slow(byte[] content, int cut = int.MaxValue)
 	{
 		var server = new TcpListener(IPAddress.Loopback, 0);
 		server.Start();
@@ -90,10 +91,12 @@ public static class TestWeb
 						var status = from > 0 ? $"206 Partial Content\r\nContent-Range: bytes {from}-{content.Length - 1}/{content.Length}" : "200 OK";
 						try
 						{
-							await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Length: {content.Length - from}\r\nConnection: close\r\n\r\n"));
-							for (var i = (int)from; i < content.Length; i += 2048)
+							var length = from > 0 && cut < int.MaxValue ? "" : $"Content-Length: {content.Length - from}\r\n";
+							await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\n{length}Connection: close\r\n\r\n"));
+							var end = (int)Math.Min(content.Length, from + cut);
+							for (var i = (int)from; i < end; i += 2048)
 							{
-								await stream.WriteAsync(content, i, Math.Min(2048, content.Length - i));
+								await stream.WriteAsync(content, i, Math.Min(2048, end - i));
 								await Task.Delay(100);
 							}
 						}

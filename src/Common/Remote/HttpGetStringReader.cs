@@ -35,12 +35,12 @@ namespace Common.Remote
             }
 
 			
-			var reader = new System.IO.StreamReader(resp.GetResponseStream());
+			using var response = resp;
+			using var reader = new System.IO.StreamReader(resp.GetResponseStream());
 			string s = "";
 			var strcount = 0;
 			var outString = "";
-			// Reads until end of stream, a read error or needStop; text read so far is returned
-			// when stopped.
+			// Reads until end of stream or needStop; text read so far is returned when stopped.
 			while ((s != null) && (!needStop.Invoke()))
 			{
 				strcount++;
@@ -48,11 +48,11 @@ namespace Common.Remote
 				{
 					s = await reader.ReadLineAsync();
 				}
-				catch
+				catch (Exception ex)
 				{
-					// A read error ends the loop like end of stream and keeps what was already
-					// read.
-					s = null;
+					// A read error fails the whole read, so that part of a text is never taken
+					// for all of it.
+					throw new Exception("HttpGetStringReader:" + ex.Message);
 				}
 				if (s != null)
 				{

@@ -147,8 +147,9 @@ namespace Common.Remote
 							}
 						}
 					}
-					// Any end of the read loop without a stop request counts as success.
-					ok = !needStop;
+					// Success needs every expected byte; a stream that ended early is resumed on the
+					// next pass.
+					ok = !needStop && iExistLen >= totalSize;
 				}
 				catch(LowSpeedException)
 				{
@@ -163,7 +164,6 @@ namespace Common.Remote
 						errMsg = ex.Message;
 					}
 					Console.WriteLine("RemoteFile: " + ex.Message);
-					errMsg = ex.Message;
 				}
 			}
 			return new Tuple<bool, string>(ok, errMsg);

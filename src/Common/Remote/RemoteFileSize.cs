@@ -65,8 +65,9 @@ namespace Common.Remote
 		}
 
 		/// <summary>
-		/// Blocking twin of GetSizeAsync; trace gets the last error message appended, or a comma
-		/// when no request failed. A cached size returns before trace is touched.
+		/// Blocking twin of GetSizeAsync; trace gets the last error message appended, "GetSize:
+		/// Failed" when no size came and no request failed, or else a comma. A cached size returns
+		/// before trace is touched.
 		/// </summary>
 		public long GetSize(ref string trace)
 		{
@@ -101,7 +102,7 @@ namespace Common.Remote
 				}
 				if (size == 0) Thread.Sleep(sleepTime);
 			}
-			if (size < 1 && String.IsNullOrEmpty(traceMsg)) traceMsg = "GetSize: Failed";
+			if (size < 1 && traceMsg == ",") traceMsg = "GetSize: Failed";
 			trace += traceMsg;
 			return size;
 		}
