@@ -98,13 +98,11 @@ namespace PriroZa
         }
 
         /// <summary>
-        /// Every path returns Sticky. A restart delivers a null intent, which is ignored.
+        /// Every path returns Sticky. A restart delivers a null intent, which is ignored and not
+        /// counted, as only a command that runs a worker is.
         /// </summary>
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            workersCounter++;
-            Log.Debug(TAG, string.Format("OnStartCommand: The service is starting. workersCounter={0}", workersCounter));
-
             if (intent == null)
             {
                 return StartCommandResult.Sticky;
@@ -121,6 +119,8 @@ namespace PriroZa
                 return StartCommandResult.Sticky;
             }
 
+            Interlocked.Increment(ref workersCounter);
+            Log.Debug(TAG, string.Format("OnStartCommand: The service is starting. workersCounter={0}", workersCounter));
             Log.Debug(TAG, string.Format("OnStartCommand: {0} notificationId = {1}", mediaFileUid, notificationId));
 
             // Posts the initial foreground notification only once per instance, guarded by the
@@ -149,9 +149,10 @@ namespace PriroZa
 
                     // The check and the registration of the uid happen under one lock, so only one
                     // worker per media file gets past here. Gives up after about 30 s if another
-                    // worker still holds the uid.
+                    // worker still holds the uid, which stays with that worker.
                     if (!WaitForWorkerWithSameMediaFileFinished(mediaFileUid))
                     {
+                        WorkerCleanup(startedId, null);
                         return;
                     }
 
@@ -178,9 +179,13 @@ namespace PriroZa
                         try
                         {
                             // Reset on every pass so the catch blocks delete only files named
-                            // during this attempt.
-                            videoPath = "";
-                            audioPath = "";
+                            // during this attempt; a join that idle mode broke keeps its tracks
+                            // for the next pass.
+                            if (!internetConnectionBroken)
+                            {
+                                videoPath = "";
+                                audioPath = "";
+                            }
                             
                             // Polls every 2 s until the network is back, but is skipped once an
                             // idle-mode exception has set the flag.
@@ -388,9 +393,9 @@ namespace PriroZa
                 // The assignment replaces all flags, leaving only dismiss-on-tap.
                 downloadOkNotification.Flags = NotificationFlags.AutoCancel;
 
-                downloadReadyNotificationsStartId++;
-                System.Console.WriteLine($"downloadReadyNotificationsStartId={downloadReadyNotificationsStartId}");
-                NotificationManager.FromContext(this).Notify(downloadReadyNotificationsStartId, downloadOkNotification);
+                var downloadReadyNotificationId = Interlocked.Increment(ref downloadReadyNotificationsStartId);
+                System.Console.WriteLine($"downloadReadyNotificationsStartId={downloadReadyNotificationId}");
+                NotificationManager.FromContext(this).Notify(downloadReadyNotificationId, downloadOkNotification);
             }
         }
 
@@ -587,8 +592,7 @@ namespace PriroZa
         /// </summary>
         void WorkerCleanup(int startedId, string mediaFileUid)
         {
-            workersCounter--;
-            if (workersCounter < 1)
+            if (Interlocked.Decrement(ref workersCounter) < 1)
             {
                 StopForeground(true);
                 StopSelf();

@@ -342,6 +342,7 @@ namespace PriroZa
 			Android.Util.Log.Debug(TAG, "OnDestroy");
 
 			adapter.SetContextDestroyed();
+			bannerAd?.Destroy();
 
 			base.OnDestroy();
 		}

@@ -200,6 +200,8 @@ namespace PriroZa
 				audioFormatsAdapter.ItemClick -= AudioFormatsAdapter_ItemClick;
 
 			downloadButton.Click -= DownloadButton_Click;
+
+			bannerAd?.Destroy();
 		}
 
 		/// <summary>
@@ -215,20 +217,20 @@ namespace PriroZa
 		}
 
 		/// <summary>
-		/// Returning false lets Glide put the image into the view as usual; the thumbnail copy is
-		/// made and saved off the UI thread.
+		/// Returning false lets Glide put the image into the view as usual, after this returns; so
+		/// the thumbnail copy is made on the UI thread after that, and saved off it.
 		/// </summary>
 		public bool OnResourceReady(Java.Lang.Object p0, Java.Lang.Object p1, Com.Bumptech.Glide.Request.Target.ITarget p2, Com.Bumptech.Glide.Load.DataSource p3, bool p4)
 		{
-			System.Threading.Tasks.Task.Run(() =>
+			var target = p2 as Com.Bumptech.Glide.Request.Target.ImageViewTarget;
+			var ivThumb = target.View as ImageView;
+			ivThumb.Post(() =>
 			{
-				var target = p2 as Com.Bumptech.Glide.Request.Target.ImageViewTarget;
-				var ivThumb = target.View as ImageView;
 				ivThumb.BuildDrawingCache();
 				Bitmap bitmap = ivThumb.DrawingCache;
 
 				Thumbnail thumbnail = new Thumbnail(rootActivity, thumbUrl, PriroZa.Helpers.BitmapHelper.CreateThumbnailOfSize(rootActivity, 128, bitmap));
-				thumbnail.Save();
+				System.Threading.Tasks.Task.Run(() => thumbnail.Save());
 			});
 			return false;
 		}
@@ -321,6 +323,8 @@ namespace PriroZa
 				audioFormatsAdapter.SelectedFormat = audioSelFormat;
 				audioFormatsAdapter.NotifyDataSetChanged();
 			}
+
+			SelectedFormat = videoSelFormat ?? audioSelFormat;
 		}
 	}
 }

@@ -51,8 +51,9 @@ namespace PriroZa
 		}
 
 		/// <summary>
-		/// Maps an item to the holder it was last bound to. ShowItem removes the entry before
-		/// adding it back, so rebinding the same item never hits a duplicate key on Add.
+		/// Maps an item to the holder it was last bound to. ShowItem removes the item's entry and
+		/// any other item's entry for the same holder before adding it back, so rebinding never
+		/// hits a duplicate key on Add and a recycled holder belongs to its new item alone.
 		/// </summary>
 		Dictionary<IMediaFile, MediaFilesAdapterViewHolder> holdersByItem = new Dictionary<IMediaFile, MediaFilesAdapterViewHolder>();
 
@@ -80,6 +81,8 @@ namespace PriroZa
 		void ShowItem(IMediaFile item, MediaFilesAdapterViewHolder holder)
 		{
 			holdersByItem.Remove(item);
+			foreach (var stale in holdersByItem.Where(x => x.Value == holder).Select(x => x.Key).ToList())
+				holdersByItem.Remove(stale);
 
 			// Hide every state panel and button first, because a recycled holder still shows the
 			// previous row's state. The first matching flag below wins: Finished, Failed, Waiting,

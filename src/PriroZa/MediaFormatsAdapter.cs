@@ -80,13 +80,18 @@ namespace PriroZa
 			{
 				holder.CheckIcon.SetImageDrawable(checkedIcon);
 			}
+			else
+			{
+				holder.CheckIcon.SetImageDrawable(uncheckedIcon);
+			}
 
 			holder.TotalSizeLoadProgress.Visibility = ViewStates.Visible;
 			holder.TotalSize.Visibility = ViewStates.Gone;
 
 
 			var size = await items[position].TotalSize.GetSizeAsync();
-			if (size > 0)
+			// A holder bound again meanwhile shows another row, which its own bind fills.
+			if (size > 0 && holder.AdapterPosition == position)
 			{
 				holder.TotalSize.Text = new FileSizeString(size).ShortWithUnits;
 				holder.TotalSizeLoadProgress.Visibility = ViewStates.Gone;

@@ -165,7 +165,7 @@ namespace PriroZa
 
         bool DayChanged()
         {
-            return DateTime.Now.Day != settings.LastShowed.Day;
+            return DateTime.Now.Date != settings.LastShowed.Date;
         }
 
         bool Timeout()

@@ -143,6 +143,7 @@ namespace PriroZa
                     catch (Exception ex)
                     {
                         Android.Util.Log.Error(TAG, "Failed to download apk: " + ex.Message);
+                        downloadIsCanceled = true;
                         System.Threading.Thread.Sleep(1000);
                         continue;
                     }
@@ -163,6 +164,12 @@ namespace PriroZa
 
                         Install();
                         FinishAffinity();
+                    }
+                    else
+                    {
+                        // The next start offers the new version again.
+                        Toast.MakeText(this, GetString(Resource.String.fail_reason_message_default), ToastLength.Short).Show();
+                        Finish();
                     }
                 });
             });

@@ -57,6 +57,10 @@ namespace Android.Gms.Ads
 		public void Pause()
 		{
 		}
+
+		public void Destroy()
+		{
+		}
 	}
 
 	public class InterstitialAd

@@ -76,6 +76,12 @@ namespace Android.Views
 
 		public virtual Bitmap DrawingCache => null;
 
+		public bool Post(Action action)
+		{
+			Host.Post(action);
+			return true;
+		}
+
 		public bool PerformClick()
 		{
 			Click?.Invoke(this, EventArgs.Empty);

@@ -210,10 +210,18 @@ public class JobTests
 	public void NewerVersionFromTheServerDownloadsAndOpensTheInstaller()
 	{
 		TestWeb.Put("http://appserver.example/setup.apk", new byte[300000]);
-		var sync = TestWeb.Put(AppSettingsManager.SyncUrl, "{\"NewVersion\":{\"VersionCode\":99,\"VersionText\":\"2.0\",\"Description\":\"Faster\",\"WhatsNew\":[\"Tabs\"],\"Link\":\"http://appserver.example/setup.apk\"}}");
+		var sync = TestWeb.Put(AppSettingsManager.SyncUrl, "{\"NewVersion\":{\"VersionCode\":98,\"Description\":\"Faster\",\"WhatsNew\":[],\"Link\":\"http://appserver.example/missing.apk\"}}");
 		try
 		{
+			// An installer that can't be had closes the screen with a message.
 			var phone = new Phone();
+			Until(phone, "\"Faster\"", "wait 1");
+			var failed = Until(phone, "toast: Не удалось загрузить файл", "tap downloadButton");
+			Assert.Contains("toast: Не удалось загрузить файл", failed);
+			Assert.StartsWith("== MainActivity", Run(phone, "screen"));
+
+			TestWeb.Put(AppSettingsManager.SyncUrl, "{\"NewVersion\":{\"VersionCode\":99,\"VersionText\":\"2.0\",\"Description\":\"Faster\",\"WhatsNew\":[\"Tabs\"],\"Link\":\"http://appserver.example/setup.apk\"}}");
+			phone = new Phone();
 			var screen = Until(phone, "\"Faster\"", "wait 1");
 			Assert.Contains("== NewVersionActivity", screen);
 			Assert.Contains("\"Tabs\"", screen);

@@ -150,7 +150,7 @@ namespace PriroZa.WebViewHelpers
                 || new YoutubeVideoSearchUrl(text).Valid)
                 webView.LoadUrl(text);
             else
-                webView.LoadUrl(activeSource == BrowserSources.Youtube ? string.Format(YoutubeVideoSearchUrl.Pattern, text) : string.Format(VKVideoSearchUrl.Pattern, text));
+                webView.LoadUrl(activeSource == BrowserSources.Youtube ? string.Format(YoutubeVideoSearchUrl.Pattern, Uri.EscapeDataString(text)) : string.Format(VKVideoSearchUrl.Pattern, Uri.EscapeDataString(text)));
         }
     }
 }
