@@ -12,7 +12,7 @@ using Xunit;
 
 public class CommonTests
 {
-	static byte[] Data(int size)
+	internal static byte[] Data(int size)
 	{
 		// Not periodic in the part size, so parts joined out of order differ.
 		return Enumerable.Range(0, size).Select(i => (byte)(i * 7 % 251)).ToArray();

@@ -16,7 +16,7 @@ public class JobTests
 	const string Watch = "http://m.youtube.com/watch?v=abc";
 	const string SlowWatch = "http://m.youtube.com/watch?v=slow";
 	// Bytes that differ along the file, so that a part resumed at a wrong place differs.
-	static readonly byte[] SlowData = Enumerable.Range(0, 1024 * 1024 + 3).Select(i => (byte)(i * 7 % 251)).ToArray();
+	static readonly byte[] SlowData = CommonTests.Data(1024 * 1024 + 3);
 
 	static JobTests()
 	{
