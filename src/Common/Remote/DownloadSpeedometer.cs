@@ -52,7 +52,7 @@ namespace Common.Remote
 				var loadChunkTime = (DateTime.Now - lastDownloadedBytesUpdate).TotalMilliseconds / 1000;
 				// Speed between the last two updates, e.g. 10,240,000 bytes after 0.5 s gives
 				// 20,480,000 bytes per second.
-				var instantSpeed = loadedChunk / (double)loadChunkTime;
+				var instantSpeed = loadedChunk / loadChunkTime;
 				if (MaxSpeed < instantSpeed)
 				{
 					// MaxSpeed only rises, rounded up to whole bytes per second.

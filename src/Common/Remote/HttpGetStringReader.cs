@@ -21,14 +21,14 @@ namespace Common.Remote
 		public async Task<string> ReadAsync()
 		{
 			var req = new WebRequestBuilder().AddUrl(url).AddMethod("GET").UseCache(useCache).AddUserAgent(userAgent).Build();
-			System.Net.WebResponse resp = null;
+			WebResponse resp = null;
 			try
 			{
 			    resp = await req.GetResponseAsync();
 			}
 			catch (Exception ex)
             {
-				System.Console.WriteLine("HttpGetStringReader: ReadAsync: GetResponseAsync: " + ex.Message);
+				Console.WriteLine("HttpGetStringReader: ReadAsync: GetResponseAsync: " + ex.Message);
 				// Request failures are logged and rethrown wrapped, with a message prefixed by the
 				// class name.
 				throw new Exception("HttpGetStringReader:" + ex.Message);
@@ -38,12 +38,10 @@ namespace Common.Remote
 			using var response = resp;
 			using var reader = new System.IO.StreamReader(resp.GetResponseStream());
 			string s = "";
-			var strcount = 0;
 			var outString = "";
 			// Reads until end of stream or needStop; text read so far is returned when stopped.
 			while ((s != null) && (!needStop.Invoke()))
 			{
-				strcount++;
 				try
 				{
 					s = await reader.ReadLineAsync();

@@ -107,7 +107,7 @@ namespace Common.Remote
 						using (var resp = await req.GetResponseAsync())
 						{
 							Console.WriteLine("Started!!!!!!");
-							System.IO.Stream smRespStream = resp.GetResponseStream();
+							Stream smRespStream = resp.GetResponseStream();
 							var downBuffer = new byte[iBufferSize];
 							// Checked before the first read and after each chunk; the loop tests
 							// it after the next read, so that chunk is not written.

@@ -97,7 +97,7 @@ namespace Common.Remote
 				}
 				catch (Exception ex)
 				{
-					traceMsg = "GetSize: " + ex.Message; ;
+					traceMsg = "GetSize: " + ex.Message;
 					Console.WriteLine("GetSize: " + ex.Message);
 				}
 				if (size == 0) Thread.Sleep(sleepTime);
