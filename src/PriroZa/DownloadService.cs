@@ -305,8 +305,8 @@ namespace PriroZa
                             SafeDeleteFile(videoPath);
                             SafeDeleteFile(mf.LocalFilePath);
 
-                            var download_path = new PriroZa.Helpers.DownloadPath();
-                            var disk_info = new Helpers.AvailableDiskSize(download_path.Value);
+                            var download_path = new DownloadPath();
+                            var disk_info = new AvailableDiskSize(download_path.Value);
 
                             // Less than twice the expected size free is reported as lack of disk
                             // space instead of a generic failure. For example, a 500 MB file needs
@@ -394,7 +394,7 @@ namespace PriroZa
                 downloadOkNotification.Flags = NotificationFlags.AutoCancel;
 
                 var downloadReadyNotificationId = Interlocked.Increment(ref downloadReadyNotificationsStartId);
-                System.Console.WriteLine($"downloadReadyNotificationsStartId={downloadReadyNotificationId}");
+                Console.WriteLine($"downloadReadyNotificationsStartId={downloadReadyNotificationId}");
                 NotificationManager.FromContext(this).Notify(downloadReadyNotificationId, downloadOkNotification);
             }
         }
@@ -488,13 +488,12 @@ namespace PriroZa
                 return;
             }
 
-            string inputVideoFile = videoTrackPath;
             bool awaitResult = true;
             Exception awaitError = null;
             
             try
             {
-                Task<bool> task = JoinAudioAndVideo(inputVideoFile, audioFilePath, resultFilePath, needStop, progress);
+                Task<bool> task = JoinAudioAndVideo(videoTrackPath, audioFilePath, resultFilePath, needStop, progress);
                 task.Wait();
 
                 awaitResult = task.Result;
@@ -574,8 +573,7 @@ namespace PriroZa
 
         private static string GetTempPath()
         {
-            var container_folder = new Helpers.DownloadPath().DefaultPath;
-            return container_folder;
+            return new DownloadPath().DefaultPath;
         }
 
         /// <summary>
@@ -788,7 +786,7 @@ namespace PriroZa
                             progress_seconds += Convert.ToInt32(m.Groups[2].Value) * 60;
                             progress_seconds += Convert.ToInt32(m.Groups[3].Value);
 
-                            progressDelegate(duration, (long)progress_seconds);
+                            progressDelegate(duration, progress_seconds);
                         }
                     }
                 }

@@ -124,7 +124,7 @@ namespace PriroZa
 
 			LinearLayout layout = FindViewById<LinearLayout>(Resource.Id.advertising_group);
 
-			bannerAd = bannerAd = new AdView(this)
+			bannerAd = new AdView(this)
 			{
 				AdSize = AdSize.Banner,
 				AdUnitId = "ca-app-pub-XXXXXXXXXXXXXXXX/DOWNLOADS_BANNER_AD_UNIT_ID"
@@ -221,9 +221,6 @@ namespace PriroZa
 				intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
 				var intentChooser = Intent.CreateChooser(intent, GetString(Resource.String.title_play_with));
-
-				var pm = PackageManager;
-				var lst = pm.QueryIntentActivities(intent, PackageInfoFlags.MatchDefaultOnly);
 
 				// The chooser is started only if some app handles the plain intent; otherwise a
 				// toast is shown.
@@ -352,7 +349,7 @@ namespace PriroZa
 			base.OnConfigurationChanged(newConfig);
 		}
 
-		void MediaFiles_MediaFilesChanged(IMediaFiles MediaFiles)
+		void MediaFiles_MediaFilesChanged(IMediaFiles mediaFiles)
 		{
 			// Change events can arrive off the UI thread; the tab reload has to run on it.
 			RunOnUiThread(() =>

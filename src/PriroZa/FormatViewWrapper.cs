@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Appwidget;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
@@ -70,7 +69,6 @@ namespace PriroZa
 
 		public void Show()
 		{
-			var dlg = this.dlg;
 			if (dlg == null)
 				throw new Exception("No view found for LoadingDataView");
 
@@ -171,7 +169,6 @@ namespace PriroZa
 
 			OnFormatSelected?.Invoke(this, VideoLinkInfo, SelectedFormat);
 
-			var dlg = this.dlg;
 			dlg.Dismiss();
 		}
 
@@ -229,7 +226,7 @@ namespace PriroZa
 				ivThumb.BuildDrawingCache();
 				Bitmap bitmap = ivThumb.DrawingCache;
 
-				Thumbnail thumbnail = new Thumbnail(rootActivity, thumbUrl, PriroZa.Helpers.BitmapHelper.CreateThumbnailOfSize(rootActivity, 128, bitmap));
+				Thumbnail thumbnail = new Thumbnail(rootActivity, thumbUrl, BitmapHelper.CreateThumbnailOfSize(rootActivity, 128, bitmap));
 				System.Threading.Tasks.Task.Run(() => thumbnail.Save());
 			});
 			return false;
@@ -272,8 +269,6 @@ namespace PriroZa
 		{
 			if (finished)
 				return;
-
-			var dlg = this.dlg;
 
 			Common.NordeVia.IMediaFileFormat videoSelFormat = null;
 			Common.NordeVia.IMediaFileFormat audioSelFormat = null;

@@ -110,7 +110,6 @@ namespace PriroZa
 		{
 			foreach (var holder in holders)
 			{
-				var img = holder.CheckIcon;
 				holder.CheckIcon.SetImageDrawable(uncheckedIcon);
 			}
 			SelectedFormat = null;

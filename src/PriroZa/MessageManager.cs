@@ -56,7 +56,7 @@ namespace PriroZa
 					if (handled) return;
 					handled = true;
 					handler.Invoke(false);
-				})); ;
+				}));
 
 			Dialog dialog = builder.Create();
 			dialog.Show();
@@ -123,7 +123,7 @@ namespace PriroZa
 		{
 			var popView = (ctx as Android.App.Activity).LayoutInflater.Inflate(Resource.Layout.ImageView, null);
 			ImageView imageView = popView.FindViewById<ImageView>(Resource.Id.image);
-			popView.FindViewById<ImageView>(Resource.Id.image).SetImageBitmap(image);
+			imageView.SetImageBitmap(image);
 
 			var screenSize = Screen.GetSize(ctx as Activity);
 
@@ -144,7 +144,7 @@ namespace PriroZa
 				{
 					ctx.StartActivity(browserIntent);
 				}
-				catch (ActivityNotFoundException e)
+				catch (ActivityNotFoundException)
 				{
 					browserIntent.SetPackage(null);
 					ctx.StartActivity(browserIntent);

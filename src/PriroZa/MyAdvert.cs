@@ -114,7 +114,7 @@ namespace PriroZa
             }
             finally
             {
-                SaveSettingsAsync();
+                SaveSettings();
 
                 showFinished = true;
             }
@@ -131,7 +131,7 @@ namespace PriroZa
 
         static async Task<Bitmap> LoadAdBitmapAsync(string imgUrl)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 try
                 {
@@ -142,8 +142,6 @@ namespace PriroZa
                     return null;
                 }
             });
-
-            return task;
         }
 
         string BuildUrl()
@@ -158,9 +156,7 @@ namespace PriroZa
 
         System.Drawing.Size GetScreenSize()
         {
-            System.Drawing.Size size = new System.Drawing.Size();
-            size = Screen.GetSize(activity);
-            return size;
+            return Screen.GetSize(activity);
         }
 
         bool DayChanged()
@@ -183,8 +179,8 @@ namespace PriroZa
                 using (var reader = File.OpenText(MyAdvertFilePath))
                 {
                     var fileText = await reader.ReadToEndAsync();
-                settings = JsonConvert.DeserializeObject<Settings>(fileText);
-            }
+                    settings = JsonConvert.DeserializeObject<Settings>(fileText);
+                }
             }
             catch
             {
@@ -194,27 +190,27 @@ namespace PriroZa
             }
         }
 
-        void SaveSettingsAsync()
+        void SaveSettings()
         {
-           try
-           {
-               if (DayChanged())
-                   settings.DailyCounter = 0;
+            try
+            {
+                if (DayChanged())
+                    settings.DailyCounter = 0;
 
-               if (Timeout())
-               {
-                   settings.DailyCounter++;
-                   settings.LastShowed = DateTime.Now;
-               }
+                if (Timeout())
+                {
+                    settings.DailyCounter++;
+                    settings.LastShowed = DateTime.Now;
+                }
 
-               var jsonText = JsonConvert.SerializeObject(settings);
-               File.WriteAllText(MyAdvertFilePath, jsonText);
+                var jsonText = JsonConvert.SerializeObject(settings);
+                File.WriteAllText(MyAdvertFilePath, jsonText);
                 Log.Debug(TAG, $"New settings saved:  {settings.LastShowed}, {settings.DailyCounter}");
-           }
-           catch (Exception ex)
-           {
-               Log.Debug(TAG, "Failed SaveSettingsAsync: " + ex.Message);
-           }
+            }
+            catch (Exception ex)
+            {
+                Log.Debug(TAG, "Failed SaveSettings: " + ex.Message);
+            }
         }
     }
 }

@@ -185,16 +185,11 @@ namespace Android.Content.PM
 	[Flags]
 	public enum PackageInfoFlags
 	{
-		MatchDefaultOnly = 65536
 	}
 
 	public class PackageInfo : Java.Lang.Object
 	{
 		public int VersionCode { get; internal set; }
-	}
-
-	public class ResolveInfo : Java.Lang.Object
-	{
 	}
 
 	public class PackageManager : Java.Lang.Object
@@ -207,9 +202,6 @@ namespace Android.Content.PM
 		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == AppRes.Package
 			? new PackageInfo { VersionCode = int.Parse(AppRes.ManifestValue("versionCode")) }
 			: throw new NameNotFoundException(packageName);
-
-		public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
-			intent.ResolveActivity(this) != null ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
 
 		public class NameNotFoundException : Exception
 		{

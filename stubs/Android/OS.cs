@@ -1,4 +1,4 @@
-// Stand-in for Android.OS, .Net, .Util, .Runtime, .Provider, .Media and .Appwidget (Mono.Android): device state from the Host's switches.
+// Stand-in for Android.OS, .Net, .Util, .Runtime, .Provider and .Media (Mono.Android): device state from the Host's switches.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -143,12 +143,5 @@ namespace Android.Media
 		public class ErrorEventArgs : EventArgs
 		{
 		}
-	}
-}
-
-namespace Android.Appwidget
-{
-	public class AppWidgetManager : Java.Lang.Object
-	{
 	}
 }

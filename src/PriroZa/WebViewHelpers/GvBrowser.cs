@@ -4,7 +4,6 @@ using Android.Webkit;
 using model;
 using System;
 using System.Collections.Generic;
-using WebKit = Android.Webkit;
 
 namespace PriroZa.WebViewHelpers
 {
