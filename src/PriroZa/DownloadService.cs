@@ -685,20 +685,20 @@ namespace PriroZa
             }
 
             // Get to downloads intent
-            var downloadReadyIntent = new Intent(this, typeof(DownloadsActivity));
-            downloadReadyIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
-            var downloadReadyPendingIntent = PendingIntent.GetActivity(this, 0, downloadReadyIntent, 0);
+            var downloadsIntent = new Intent(this, typeof(DownloadsActivity));
+            downloadsIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
+            var downloadsPendingIntent = PendingIntent.GetActivity(this, 0, downloadsIntent, 0);
 
-            Notification downloadOkNotification = new NotificationCompat.Builder(this, Consts.NotificationsChannelDownloadServiceID)
+            Notification progressNotification = new NotificationCompat.Builder(this, Consts.NotificationsChannelDownloadServiceID)
                 .SetSmallIcon(Resource.Drawable.ic_notification_file_download)
                 .SetContentTitle(this.Resources.GetString(Resource.String.notification_download_progress_title))
                 .SetContentText(text)
-                .SetContentIntent(downloadReadyPendingIntent)
+                .SetContentIntent(downloadsPendingIntent)
                 .SetColor(Color.Rgb(14, 70, 132))
                 .SetOngoing(true)
                 .Build();
 
-            StartForeground(notificationId, downloadOkNotification);
+            StartForeground(notificationId, progressNotification);
         }
 
         void UnregisterForegroundService()
@@ -721,7 +721,7 @@ namespace PriroZa
 
             initialized = true;
 
-            Notification downloadOkNotification = new NotificationCompat.Builder(this, Consts.NotificationsChannelDownloadServiceID)
+            Notification progressNotification = new NotificationCompat.Builder(this, Consts.NotificationsChannelDownloadServiceID)
                 .SetSmallIcon(Resource.Drawable.ic_notification_file_download)
                 .SetContentTitle(this.Resources.GetString(Resource.String.notification_download_progress_title))
                 .SetContentText(this.Resources.GetString(Resource.String.label_downloads_activity_progress_indicator))
@@ -729,7 +729,7 @@ namespace PriroZa
                 .SetOngoing(true)
                 .Build();
 
-            StartForeground(notificationId, downloadOkNotification);
+            StartForeground(notificationId, progressNotification);
         }
 
         void StopWorkerWithUid(string uid)
