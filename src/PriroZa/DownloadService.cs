@@ -677,11 +677,11 @@ namespace PriroZa
             string text = "";
             if (workersCounter == 1)
             {
-                text = this.Resources.GetString(Resource.String.label_1_download_pogress).Replace(@"{value1}", string.Format("{0}", workersCounter));
+                text = this.Resources.GetString(Resource.String.label_1_download_pogress).Replace(@"{value1}", workersCounter.ToString());
             }
             else
             {
-                text = this.Resources.GetString(Resource.String.label_NN_downloads_progress).Replace(@"{value1}", string.Format("{0}", workersCounter));
+                text = this.Resources.GetString(Resource.String.label_NN_downloads_progress).Replace(@"{value1}", workersCounter.ToString());
             }
 
             // Get to downloads intent
